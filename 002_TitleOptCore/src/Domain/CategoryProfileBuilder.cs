@@ -122,10 +122,10 @@ public static class CategoryProfileBuilder
         }
 
         // ---- 标品判定：是否出现规格/品牌/兼容/配置维度（启发式） ----
-        var isStandard = known.Any(u => u.Dimension is AttributeDimension.Specification
+        var isStandard = known.Any(u => u.Dimension is AttributeDimension.SizeSpec
                                                     or AttributeDimension.Brand
                                                     or AttributeDimension.Compatibility
-                                                    or AttributeDimension.Configuration);
+                                                    or AttributeDimension.Spec);
 
         // ---- 禁用维度：不推断，恒为空 ----
         var forbidden = Array.Empty<AttributeDimension>();

@@ -115,7 +115,7 @@ public static class SameProductAdvisor
 
         // At most 2000 core words under the seed are compared, and each one costs one modifier
         // lookup.
-        foreach (var other in words.CoreWords(seedWord, maxResults: 2000))
+        foreach (var other in words.CoreWords(seedWord, limit: 2000))
         {
             if (string.Equals(other.Word, coreWord, StringComparison.Ordinal)) continue;
             var theirs = words.ModifiersOf(other.Word).Select(m => m.Title).ToHashSet(StringComparer.Ordinal);

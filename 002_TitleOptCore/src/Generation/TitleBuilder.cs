@@ -1,5 +1,6 @@
 using System.Globalization;
 using TitleOpt.Core.Domain;
+using TitleOpt.Core.Sourcing;
 using TitleOpt.Core.Text;
 
 namespace TitleOpt.Core.Generation;

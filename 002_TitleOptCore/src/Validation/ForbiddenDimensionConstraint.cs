@@ -17,9 +17,9 @@ public sealed class ForbiddenDimensionConstraint : ITitleConstraint
 
     public ConstraintVerdict Check(TitleCandidate c, TitleContext ctx)
     {
-        // Parts marked Unspecified are exempt; only dimensions explicitly tagged and judged not
+        // Parts marked Unknown are exempt; only dimensions explicitly tagged and judged not
         // useful for the profile fail.
-        var bad = c.Parts.Where(p => p.Dimension != AttributeDimension.Unspecified
+        var bad = c.Parts.Where(p => p.Dimension != AttributeDimension.Unknown
                                      && !ctx.Profile.IsDimensionUseful(p.Dimension))
                          .ToList();
         if (bad.Count == 0) return ConstraintVerdict.Ok(Name);
