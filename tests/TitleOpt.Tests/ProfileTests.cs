@@ -7,7 +7,7 @@ public class ProfileTests
     [Fact]
     public void Guessing_and_lookup_pick_the_right_preset()
     {
-        Assert.Same(CategoryPresets.DigitalLaptopBag, CategoryPresets.GuessBySeedWord("笔记本电脑包男"));
+        Assert.Same(CategoryPresets.Thermos, CategoryPresets.GuessBySeedWord("跑步鞋保温杯套"));   // 保温杯套 is longer
         Assert.Same(CategoryPresets.Sneaker, CategoryPresets.GuessBySeedWord(" 跑步鞋男款 "));
         Assert.Same(CategoryPresets.DigitalLaptopBag, CategoryPresets.GuessBySeedWord("电脑"));
         Assert.Null(CategoryPresets.GuessBySeedWord("  "));
