@@ -42,6 +42,7 @@ public class GenerationTests
             Assert.DoesNotContain("15.6寸", c.Title);
             Assert.False(c.Parts.Any(p => p.Text == "修身") && c.Parts.Any(p => p.Text == "修身显瘦"), c.Title);
             Assert.False(c.Parts.Any(p => p.Text == "中长款") && c.Parts.Any(p => p.Text == "长款"), c.Title);
+            Assert.False(c.Parts.Any(p => p.Text == "秋冬") && c.Parts.Any(p => p.Text == "夏季"), c.Title);
         }
 
         var shortSleeve = new TitleBuilder().Build("短袖连衣裙", Pools.DressPool(), Dress);
