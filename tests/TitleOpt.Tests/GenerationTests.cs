@@ -48,6 +48,14 @@ public class GenerationTests
         var shortSleeve = new TitleBuilder().Build("短袖连衣裙", Pools.DressPool(), Dress);
         Assert.NotEmpty(shortSleeve);
         Assert.All(shortSleeve, c => Assert.DoesNotContain(c.Parts, p => p.Text == "长袖" || p.Text == "无袖"));
+
+        // 连衣裙 already repeats between the core word and the pinned phrase; modifiers still go in, adding no repeat.
+        var pinned = new TitleContext { Profile = CategoryPresets.WomenDress, PinnedPhrases = ["雪纺连衣裙"] };
+        Assert.All(new TitleBuilder().Build("连衣裙女", Pools.DressPool(), pinned), c =>
+        {
+            Assert.Contains(c.Parts, p => p.Role == TitlePartRole.Modifier);
+            Assert.Equal(["连衣裙"], new WordRootExtractor().FindRepeats(c.Title).Select(r => r.Root));
+        });
     }
 
     [Fact]

@@ -347,16 +347,16 @@ public sealed class TitleBuilder
     /// <b>防词根重复守卫。</b>
     /// 「前缀 / 非字母数字边界」检测会漏掉后缀重复如「键盘」+「全键盘」、
     /// 部分重叠如「缓解腰背」+「腰背」。这里把<b>整条标题</b>连同新词拼起来找重复词根，
-    /// 有任何重复就拦。
+    /// 新词带来任何新的重复就拦。
     /// </summary>
     private bool WouldRepeatRoot(List<TitlePart> fixedParts, List<ScoredModifier> chosen, ScoredModifier cand)
     {
         // The whole title is checked, not just adjacent pairs, so suffix and partial overlaps
-        // anywhere are caught.
+        // anywhere are caught. A repeat already among the fixed parts (a pinned phrase sharing a
+        // root with the core word) is not the candidate's, so only the waste it adds counts.
         var joined = string.Concat(fixedParts.Select(p => p.Text))
-                   + string.Concat(chosen.Select(c => c.Word.Title))
-                   + cand.Word.Title;
-        return _roots.FindRepeats(joined).Count > 0;
+                   + string.Concat(chosen.Select(c => c.Word.Title));
+        return _roots.WastedChars(joined + cand.Word.Title) > _roots.WastedChars(joined);
     }
 
     // ────────────────────────── 排版 ──────────────────────────
