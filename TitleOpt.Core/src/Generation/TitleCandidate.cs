@@ -23,9 +23,9 @@ public sealed class TitleCandidate
     public ValidationReport? Report { get; set; }
 
     /// <summary>
-    /// 60 is a fixed display label; it does not follow Profile.MaxChars.
+    /// The limit shown is the fixed DefaultMaxChars; it does not follow Profile.MaxChars.
     /// </summary>
-    public override string ToString() => $"[{Strategy}] {Title}（{Width}/60 字符，{Parts.Count} 个词）";
+    public override string ToString() => $"[{Strategy}] {Title}（{Width}/{CategoryProfile.DefaultMaxChars} 字符，{Parts.Count} 个词）";
 }
 
 /// <summary>标题的一个组成部分。</summary>
