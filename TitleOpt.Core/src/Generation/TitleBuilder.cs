@@ -384,12 +384,12 @@ public sealed class TitleBuilder
         }
 
         // Example: modifiers valued A > B > C > D are placed as A C D B, with B last.
-        var head = modifiers[1];                    // 次高价值词放到末尾
-        var tail = new List<TitlePart> { modifiers[0] };
-        tail.AddRange(modifiers.Skip(2));
+        var runnerUp = modifiers[1];                // 次高价值词放到末尾
+        var front = new List<TitlePart> { modifiers[0] };
+        front.AddRange(modifiers.Skip(2));
 
-        ordered.AddRange(tail);
-        ordered.Add(head);
+        ordered.AddRange(front);
+        ordered.Add(runnerUp);
         return ordered;
     }
 }

@@ -75,8 +75,8 @@ public sealed class WordRootExtractor
 
     private List<(string Word, int Pos)> SplitCore(string? title)
     {
-        var out0 = new List<(string, int)>();
-        if (string.IsNullOrEmpty(title)) return out0;
+        var tokens = new List<(string, int)>();
+        if (string.IsNullOrEmpty(title)) return tokens;
 
         var t = title;
         var i = 0;
@@ -95,7 +95,7 @@ public sealed class WordRootExtractor
                 var sub = t.Substring(i, len);
                 if (_dict.Contains(sub))
                 {
-                    out0.Add((sub, i));
+                    tokens.Add((sub, i));
                     i += len;
                     matched = true;
                     break;
@@ -110,14 +110,14 @@ public sealed class WordRootExtractor
                 var k = j;
                 while (k < n && (k - j) < 4 && IsAsciiLetter(t[k])) k++;
                 if (k == j) k += ReadUnitLength(t, k);
-                out0.Add((t.Substring(i, k - i), i));
+                tokens.Add((t.Substring(i, k - i), i));
                 i = k;
             }
             else if (IsAsciiLetter(c))
             {
                 var j = i;
                 while (j < n && (IsAsciiLetter(t[j]) || char.IsDigit(t[j]))) j++;
-                out0.Add((t.Substring(i, j - i), i));
+                tokens.Add((t.Substring(i, j - i), i));
                 i = j;
             }
             else if (IsCjk(c))
@@ -127,29 +127,29 @@ public sealed class WordRootExtractor
                 // run is a single token.
                 if (HasDictionary)
                 {
-                    out0.Add((t.Substring(i, 1), i));
+                    tokens.Add((t.Substring(i, 1), i));
                     i += 1;
                 }
                 else
                 {
                     var j = i;
                     while (j < n && IsCjk(t[j])) j++;
-                    out0.Add((t.Substring(i, j - i), i));
+                    tokens.Add((t.Substring(i, j - i), i));
                     i = j;
                 }
             }
             else if (char.IsHighSurrogate(c) && i + 1 < n && char.IsLowSurrogate(t[i + 1]))
             {
-                out0.Add((t.Substring(i, 2), i));
+                tokens.Add((t.Substring(i, 2), i));
                 i += 2;
             }
             else
             {
-                out0.Add((t.Substring(i, 1), i));
+                tokens.Add((t.Substring(i, 1), i));
                 i += 1;
             }
         }
-        return out0;
+        return tokens;
     }
 
     private static List<RootRepeat> FindSubstringRepeats(string title, List<RootRepeat> alreadyFound)
@@ -162,10 +162,10 @@ public sealed class WordRootExtractor
 
         // A repeat needs two copies, so no fragment can be longer than half the title, and
         // fragments are capped at eight characters.
-        var maxStart = Math.Min(MaxSubstringRootLen, title.Length / 2);
+        var maxLen = Math.Min(MaxSubstringRootLen, title.Length / 2);
         // Longer fragments are tried first and then mark their characters covered, so shorter
         // pieces inside an accepted repeat are not reported again.
-        for (var len = maxStart; len >= 2; len--)
+        for (var len = maxLen; len >= 2; len--)
         {
             for (var start = 0; start + len <= title.Length; start++)
             {

@@ -72,10 +72,10 @@ public sealed class HotWordCoverageConstraint : ITitleConstraint
             return ConstraintVerdict.Soft(Name, 0, "一个修饰词都没有", "标题只有核心词，几乎没有长尾流量入口");
 
         int hot = mods.Count(p => p.IsHot);
-        int core = mods.Count(p => p.OccurrenceCount >= 2); // 出现次数 ≥2 的修饰词，按半个热词计
+        int repeated = mods.Count(p => p.OccurrenceCount >= 2); // 出现次数 ≥2 的修饰词，按半个热词计
         // Two hot modifiers give full marks; 1 hot plus 1 modifier with occurrence 2 or more gives
         // (1 + 0.5) / 2 = 0.75. A modifier can count as both hot and repeated.
-        double score = Math.Clamp((hot + core * 0.5) / 2.0, 0, 1);
+        double score = Math.Clamp((hot + repeated * 0.5) / 2.0, 0, 1);
 
         return ConstraintVerdict.Soft(Name, score,
             reason: score < 0.6 ? $"{mods.Count} 个修饰词里只有 {hot} 个淘宝热词" : null,
