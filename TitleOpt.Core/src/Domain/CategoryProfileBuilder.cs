@@ -58,13 +58,12 @@ public static class CategoryProfileBuilder
             }
             else byTitle[m.Title] = m;
         }
-        var uniq = byTitle.Values;
         // ★候选词数必须用去重后的，否则和下面的 WordCount 是两套口径。
         var candidateCount = byTitle.Count;
 
         // Each title sits in exactly one group after dedup, so the WordCount values across groups
         // add up to candidateCount.
-        foreach (var grp in uniq.GroupBy(w => w.Dimension))
+        foreach (var grp in byTitle.Values.GroupBy(w => w.Dimension))
         {
             // Hot words come first, then by count, then ordinal title, so SampleWords is stable
             // for the same input set.

@@ -58,12 +58,11 @@ public sealed class SugResult
             }
 
             // 新命中更可信（hot、出现次数更多，或已绑定而原条目未绑定）时覆盖原条目。
-            var m_ = m;
             // Priority is hot first, then higher OccurrenceCount, then bound over unbound; on a
             // full tie the first entry is kept.
-            if (m_.IsHot && !cur.IsHot
-                || (m_.IsHot == cur.IsHot && m_.OccurrenceCount > cur.OccurrenceCount)
-                || (m_.IsHot == cur.IsHot && m_.OccurrenceCount == cur.OccurrenceCount && cur.Unbound && !m_.Unbound))
+            if (m.IsHot && !cur.IsHot
+                || (m.IsHot == cur.IsHot && m.OccurrenceCount > cur.OccurrenceCount)
+                || (m.IsHot == cur.IsHot && m.OccurrenceCount == cur.OccurrenceCount && cur.Unbound && !m.Unbound))
             {
                 best[m.Title] = m;
             }

@@ -172,8 +172,8 @@ public sealed class WordCollector
         _jobs.Finish(seedWord, "DONE", null);
         result.Completed = true;
         var stats = _words.Stats();
-        result.LibraryCoreWords = stats.Item1;
-        result.LibraryModifiers = stats.Item2;
+        result.LibraryCoreWords = stats.Core;
+        result.LibraryModifiers = stats.Mod;
         Report(new CollectProgress
         {
             SeedWord = seedWord, Done = done, Total = all.Count,
