@@ -157,7 +157,7 @@ public sealed class CategoryProfile
             // example Brand 2.0 and SizeSpec 2.0 always print in enum order.
             var ordered = DimensionWeights
                 .OrderByDescending(kv => kv.Value)
-                .ThenBy(kv => (int)kv.Key)
+                .ThenBy(kv => kv.Key)
                 .Select(kv => $"{DimensionName(kv.Key)} {kv.Value:0.0##}");
             sb.Append("维度权重：").AppendLine(string.Join(" > ", ordered));
         }

@@ -86,7 +86,7 @@ public static class CategoryProfileBuilder
         // counts are equal.
         return result.OrderByDescending(u => u.WordCount)
                      .ThenByDescending(u => u.HotCount)
-                     .ThenBy(u => (int)u.Dimension)
+                     .ThenBy(u => u.Dimension)
                      .ToList();
     }
 
